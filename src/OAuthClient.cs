@@ -40,12 +40,12 @@ namespace QuaraNo.Cms.OAuth.Client
         /// <summary>
         /// Email Permission
         /// </summary>
-        Email, 
+        Email = 1, 
         
         /// <summary>
         /// Authenticate against the user
         /// </summary>
-        SignIn
+        SignIn = 2
     }
     /// <summary>
     /// Contract shared by the sign-in providers. Call AuthorizeUrl, then check
@@ -71,5 +71,11 @@ namespace QuaraNo.Cms.OAuth.Client
         /// </summary>
         bool GetAccessToken(IEnumerable<KeyValuePair<string, StringValues>> currentRequest);
         OAuthClientAccount GetAccountInfo();
+    }
+    /// <summary>
+    /// The account a provider returns from GetAccountInfo.
+    /// </summary>
+    public interface OAuthClientAccount
+    {
     }
 }

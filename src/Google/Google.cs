@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using QuaraNo.Common;
+using QuaraNo.Common.Collections;
+using QuaraNo.Common.Convert;
+using QuaraNo.Common.Uri;
 
 namespace QuaraNo.Cms.OAuth.Client.Google
 {
@@ -360,6 +363,22 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 		public int? Value { get; set; }
 		[DataMember(Name = "text")]
 		public string Text { get; set; }
+	}
+}
+namespace QuaraNo.Cms.OAuth.Client.Google
+{
+	public class GoogleAccountModel : OAuthClientAccount
+	{
+		public string id { get; set; }
+		public string email { get; set; }
+		public string name { get; set; }
+		public string picture { get; set; }
+	}
+}
+namespace QuaraNo.Cms.OAuth.Client.Google
+{
+	public class PublicBlaModel
+	{
 	}
 }
 namespace QuaraNo.Cms.OAuth.Client.Google

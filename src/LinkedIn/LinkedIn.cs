@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using QuaraNo.Common;
+using QuaraNo.Common.Collections;
 
 namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 {
@@ -303,6 +304,22 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 		public string comment { get; set; }
 		public LinkedInShareContent content { get; set; }
 		public LinkedInVisibilityModel visibility { get; set; }
+	}
+}
+namespace QuaraNo.Cms.OAuth.Client.LinkedIn
+{
+	/// <summary>
+	/// The fields of PeopleUrlExtended's selector, under LinkedIn's JSON names.
+	/// </summary>
+	public class LinkedInPeopleModel : OAuthClientAccount
+	{
+		public string id { get; set; }
+		public int? numConnections { get; set; }
+		public string pictureUrl { get; set; }
+		public string firstName { get; set; }
+		public string lastName { get; set; }
+		public string headline { get; set; }
+		public string emailAddress { get; set; }
 	}
 }
 namespace QuaraNo.Cms.OAuth.Client.LinkedIn
