@@ -19,6 +19,8 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 
 		public LinkedInOAuthToken Token { get; set; }
 
+		protected override string BearerToken => this.Token?.access_token;
+
 		public List<OAuthScope> Scope
 		{
 			// Reading Scope always returns null; the mapped scopes are only readable through
