@@ -1,8 +1,10 @@
 // Stand-in for the Facebook, Google and LinkedIn servers, which can't be reached here. It is an
 // HttpMessageHandler that answers the endpoints the library calls from in-memory state: one app
-// (client id and secret) and one person signed in at the provider, who consents at once. Codes and
-// tokens are new random strings it remembers and checks. Not part of the library: the example and
-// the tests compile it in and set UriExtensions.HttpClient to new HttpClient(standIn).
+// (client id and secret) and one person signed in at the provider, who consents at once and
+// administers the LinkedIn companies given to the constructor. Codes and tokens are new random
+// strings it remembers and checks; what is posted is kept in Posts, Events, Activities and Shares.
+// Not part of the library: the example and the tests compile it in and set
+// UriExtensions.HttpClient to new HttpClient(standIn).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +15,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.WebUtilities;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace OAuthStandIn
 {
@@ -37,9 +40,15 @@ namespace OAuthStandIn
         /// The expires_in of the tokens it issues, in seconds.
         /// </summary>
         public int TokenLifetime { get; set; } = 3600;
+        public Dictionary<uint, string> Companies { get; }
+        public List<Dictionary<string, string>> Posts { get; } = new List<Dictionary<string, string>>();
+        public List<JObject> Events { get; } = new List<JObject>();
+        public List<JObject> Activities { get; } = new List<JObject>();
+        public List<JObject> Shares { get; } = new List<JObject>();
 
-        public ProviderStandIn(string clientId, string clientSecret, string name, string email)
+        public ProviderStandIn(string clientId, string clientSecret, string name, string email, Dictionary<uint, string> companies = null)
         {
+            this.Companies = companies ?? new Dictionary<uint, string>();
             this.clientId = clientId;
             this.clientSecret = clientSecret;
             this.Name = name;
@@ -57,8 +66,7 @@ namespace OAuthStandIn
             string body = request.Content?.ReadAsStringAsync().Result ?? "";
             // Parameters come from the query and, for a form post, the body.
             var values = new Dictionary<string, string>();
-            var form = request.Content is FormUrlEncodedContent ? QueryHelpers.ParseQuery(body) : null;
-            foreach (var item in QueryHelpers.ParseQuery(uri.Query).Concat(form ?? new Dictionary<string, Microsoft.Extensions.Primitives.StringValues>()))
+            foreach (var item in QueryHelpers.ParseQuery(uri.Query).Concat(QueryHelpers.ParseQuery(request.Content is FormUrlEncodedContent ? body : null)))
             {
                 values[item.Key] = item.Value;
             }
@@ -112,12 +120,65 @@ namespace OAuthStandIn
                     return Json(HttpStatusCode.OK, new { data = new { is_silhouette = false, url = picture } });
                 case "GET www.googleapis.com/oauth2/v1/userinfo":
                     return Json(HttpStatusCode.OK, new { id = this.PersonId, name = this.Name, picture, email = email ? this.Email : null });
+                case "POST graph.facebook.com/me/feed":
+                    if (string.IsNullOrEmpty(values.GetValueOrDefault("message")) && string.IsNullOrEmpty(values.GetValueOrDefault("link")))
+                    {
+                        return Json(HttpStatusCode.BadRequest, new { error = "message or link required" });
+                    }
+                    values.Remove("access_token");
+                    this.Posts.Add(values);
+                    return Json(HttpStatusCode.OK, new { id = this.PersonId + "_" + this.Posts.Count });
+                case "GET www.googleapis.com/calendar/v3/calendars/primary/events":
+                    int maxResults = int.TryParse(values.GetValueOrDefault("maxResults"), out int max) ? max : int.MaxValue;
+                    return Json(HttpStatusCode.OK, new { items = this.Events.Take(maxResults) });
+                case "POST www.googleapis.com/calendar/v3/calendars/primary/events":
+                    return Store(this.Events, body, "id", item => item);
+                case "GET api.linkedin.com/v1/companies":
+                    return Json(HttpStatusCode.OK, new { _total = this.Companies.Count, values = this.Companies.Select(item => new { id = item.Key, name = item.Value }) });
+                case "POST api.linkedin.com/v1/people/~/shares":
+                    string[] codes = { "anyone", "connections-only" };
+                    return Store(this.Shares, body, "updateKey",
+                        share => new { updateKey = share["updateKey"], updateUrl = "https://www.linkedin.com/updates?topic=" + share["updateKey"] },
+                        share => codes.Contains((string)(share["visibility"] as JObject)?["code"]) && (!string.IsNullOrEmpty((string)share["comment"]) || share["content"] is JObject));
+            }
+            string[] segments = uri.AbsolutePath.Split('/');
+            if (request.Method == HttpMethod.Post && path.StartsWith("www.googleapis.com/plusDomains/v1/people/") && segments.Length == 6 && segments[5] == "activities"
+                && (segments[4] == "me" || segments[4] == this.PersonId))
+            {
+                return Store(this.Activities, body, "id", activity => new { id = activity["id"] });
+            }
+            if (request.Method == HttpMethod.Get && path.StartsWith("api.linkedin.com/v1/companies/") && segments.Length == 5 && segments[4] == "is-company-share-enabled")
+            {
+                return Json(HttpStatusCode.OK, uint.TryParse(segments[3], out uint company) && this.Companies.ContainsKey(company));
             }
             if (request.Method == HttpMethod.Get && path.StartsWith("api.linkedin.com/v1/people/~:("))
             {
                 return Json(HttpStatusCode.OK, new { id = this.PersonId, firstName = names[0], lastName = names.ElementAtOrDefault(1), pictureUrl = picture, emailAddress = email ? this.Email : null });
             }
             return Json(HttpStatusCode.NotFound, new { error = "not_found" });
+        }
+
+        /// <summary>
+        /// Keeps a JSON body under a new id and answers it; 400 when it is no JSON object or is not valid.
+        /// </summary>
+        private static HttpResponseMessage Store(List<JObject> list, string body, string id, Func<JObject, object> answer, Func<JObject, bool> valid = null)
+        {
+            JObject item;
+            try
+            {
+                item = JObject.Parse(body);
+            }
+            catch (JsonReaderException)
+            {
+                return Json(HttpStatusCode.BadRequest, new { error = "invalid JSON" });
+            }
+            if (valid != null && !valid(item))
+            {
+                return Json(HttpStatusCode.BadRequest, new { error = "invalid" });
+            }
+            item[id] = Guid.NewGuid().ToString("N");
+            list.Add(item);
+            return Json(HttpStatusCode.OK, answer(item));
         }
 
         private HttpResponseMessage Authorize(string provider, Dictionary<string, string> values)

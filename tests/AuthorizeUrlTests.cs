@@ -11,16 +11,6 @@ namespace OAuthClientTests
 {
     public class AuthorizeUrlTests
     {
-        private const string Redirect = "https://cms.example.org/sign-in?site=a b";
-
-        private static T App<T>(T client) where T : OAuthClientBase
-        {
-            client.AppID = "app&id";
-            client.AppSecret = "secret";
-            client.AuthorizationRedirectUrl = Redirect;
-            return client;
-        }
-
         private static Dictionary<string, StringValues> Query(string url)
         {
             return QueryHelpers.ParseQuery(new System.Uri(url).Query);
@@ -29,12 +19,12 @@ namespace OAuthClientTests
         [Fact]
         public void FacebookLeavesOutScopeForSignInAloneAndEmptyState()
         {
-            var facebook = App(new FacebookApi());
+            var facebook = SignIn.App(new FacebookApi());
             var signIn = Query(facebook.AuthorizeUrl(OAuthScope.SignIn));
             Assert.False(signIn.ContainsKey("scope"));
             Assert.False(signIn.ContainsKey("state"));
             Assert.Equal("app&id", signIn["client_id"]);
-            Assert.Equal(Redirect, signIn["redirect_uri"]);
+            Assert.Equal(SignIn.Redirect, signIn["redirect_uri"]);
 
             var both = Query(facebook.AuthorizeUrl(new List<OAuthScope> { OAuthScope.SignIn, OAuthScope.Email }, "s&t"));
             Assert.Equal("email", both["scope"]);
@@ -45,7 +35,7 @@ namespace OAuthClientTests
         [Fact]
         public void GoogleAsksProfileForSignInAndEmailProfileForBoth()
         {
-            var google = App(new GoogleApi());
+            var google = SignIn.App(new GoogleApi());
             var signIn = Query(google.AuthorizeUrl(OAuthScope.SignIn));
             Assert.Equal("profile", signIn["scope"]);
             Assert.Equal("code", signIn["response_type"]);
@@ -56,7 +46,7 @@ namespace OAuthClientTests
             Assert.Equal("profile email", both["scope"]);
             Assert.Equal("s", both["state"]);
             Assert.Equal("app&id", both["client_id"]);
-            Assert.Equal(Redirect, both["redirect_uri"]);
+            Assert.Equal(SignIn.Redirect, both["redirect_uri"]);
             Assert.Equal("profile email", Query(google.AuthorizeUrl("s"))["scope"]);
             Assert.Equal("email profile", Query(google.AuthorizeUrl(OAuthScope.Email | OAuthScope.SignIn))["scope"]);
         }
@@ -64,7 +54,7 @@ namespace OAuthClientTests
         [Fact]
         public void GoogleAddsOfflineAccessOnlyForAccessTypeOffline()
         {
-            var google = App(new GoogleApi());
+            var google = SignIn.App(new GoogleApi());
             var offline = Query(google.AuthorizeUrl(new List<GoogleApiScope> { GoogleApiScope.Calendar, GoogleApiScope.AccessTypeOffline }));
             Assert.Equal("offline", offline["access_type"]);
             Assert.Equal("https://www.googleapis.com/auth/calendar", offline["scope"]);
@@ -75,7 +65,7 @@ namespace OAuthClientTests
         [Fact]
         public void LinkedInSendsStateEvenWhenNull()
         {
-            var linkedIn = App(new LinkedIn());
+            var linkedIn = SignIn.App(new LinkedIn());
             var signIn = Query(linkedIn.AuthorizeUrl(OAuthScope.SignIn));
             Assert.True(signIn.ContainsKey("state"));
             Assert.Equal("", signIn["state"]);
@@ -84,7 +74,7 @@ namespace OAuthClientTests
             var both = Query(linkedIn.AuthorizeUrl(new List<OAuthScope> { OAuthScope.SignIn, OAuthScope.Email }, "s&t"));
             Assert.Equal("r_basicprofile r_emailaddress", both["scope"]);
             Assert.Equal("s&t", both["state"]);
-            Assert.Equal(Redirect, both["redirect_uri"]);
+            Assert.Equal(SignIn.Redirect, both["redirect_uri"]);
             linkedIn.CurrentScope = new List<LinkedInScope> { LinkedInScope.Share, LinkedInScope.CompanyAdmin };
             Assert.Equal("w_share rw_company_admin", Query(linkedIn.AuthorizeUrl("s"))["scope"]);
         }

@@ -16,18 +16,20 @@ namespace OAuthClientTests
     /// </summary>
     public static class SignIn
     {
-        public static ProviderStandIn StandIn()
+        public const string Redirect = "https://cms.example.org/sign-in?site=a b";
+
+        public static ProviderStandIn StandIn(Dictionary<uint, string> companies = null)
         {
-            var standIn = new ProviderStandIn("app-id", "app-secret", "Ada Lovelace", "ada@example.org");
+            var standIn = new ProviderStandIn("app&id", "app-secret", "Ada Lovelace", "ada@example.org", companies);
             UriExtensions.HttpClient = new HttpClient(standIn);
             return standIn;
         }
 
         public static T App<T>(T client) where T : OAuthClientBase
         {
-            client.AppID = "app-id";
+            client.AppID = "app&id";
             client.AppSecret = "app-secret";
-            client.AuthorizationRedirectUrl = "https://cms.example.org/sign-in";
+            client.AuthorizationRedirectUrl = Redirect;
             return client;
         }
 

@@ -165,6 +165,7 @@ namespace QuaraNo.Cms.OAuth.Client.Facebook
             if (!string.IsNullOrEmpty(model.link)) { query.Add("link", model.link); }
             if (!string.IsNullOrEmpty(model.name)) { query.Add("name", model.name); }
             if (!string.IsNullOrEmpty(model.caption)) { query.Add("caption", model.caption); }
+            if (!string.IsNullOrEmpty(model.privacy?.value)) { query.Add("privacy", JsonConvert.SerializeObject(model.privacy)); }
 
             // The token is required to post. Call GetAccessToken first.
             query.Add("access_token", this.AccessToken);

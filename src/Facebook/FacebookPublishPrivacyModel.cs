@@ -1,7 +1,7 @@
 namespace QuaraNo.Cms.OAuth.Client.Facebook
 {
     /// <summary>
-    /// Privacy part of a post. It is not sent by PublishMessage.
+    /// Privacy part of a post. PublishMessage sends it as a JSON object, e.g. {"value":"SELF"}.
     /// </summary>
     public class FacebookPublishPrivacyModel
     {

@@ -234,13 +234,12 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 		}
 		public virtual string FetchResult(string url)
 		{
-			// The token is added or replaced, so a query already on the url is dropped when the
-			// token is set.
+			// The token is added to the query already on the url.
 			var nameValueCollection = new Dictionary<string, string>().AddOrReplace("access_token", this.AccessToken);
 			UriBuilder uriBuilder = new UriBuilder(url);
 			if (!nameValueCollection.IsEmpty())
 			{
-				uriBuilder.Query = nameValueCollection.AsUriQuery();
+				uriBuilder = new UriBuilder(uriBuilder.Uri.AppendQueryParameters(nameValueCollection));
 			}
 			return base.Get(uriBuilder.ToString());
 		}
@@ -269,16 +268,14 @@ namespace QuaraNo.Cms.OAuth.Client.Google
         }
         public virtual GooglePostActivityReponseModel WriteActivity(string Id, PublicBlaModel model)
 		{
-			// Always empty here, so the key parameter is never added and the URL ends with a bare
-			// "?".
+			// Always empty here, so the key parameter is never added.
 			var gtmPreviewString = string.Empty;
-			// The body is fixed: the model argument is not read, and the post is always restricted
-			// to the domain.
+			// The text is the model's message; the post is always restricted to the domain.
 			GoogleWriteActivityModel googleWriteActivityModel = new GoogleWriteActivityModel()
 			{
 				objModel = new GooglePlusActivityObjectModel()
 				{
-					originalContent = "My test message"
+					originalContent = model.message
 				},
 				access = new GooglePlusActivityAccessModel()
 				{
@@ -294,7 +291,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 				}
 			};
             
-			Dictionary<string, string> nameValueCollection = new Dictionary<string, string>();
+			Dictionary<string, string> nameValueCollection = new Dictionary<string, string>() { { "access_token", this.AccessToken } };
             if (!string.IsNullOrEmpty(gtmPreviewString))
             {
                 nameValueCollection.Add("key", gtmPreviewString);
@@ -379,6 +376,10 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 {
 	public class PublicBlaModel
 	{
+		/// <summary>
+		/// The activity's text
+		/// </summary>
+		public string message { get; set; }
 	}
 }
 namespace QuaraNo.Cms.OAuth.Client.Google
@@ -408,6 +409,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 {
 	public class GooglePostActivityReponseModel
 	{
+		public string id { get; set; }
 	}
 }
 namespace QuaraNo.Cms.OAuth.Client.Google

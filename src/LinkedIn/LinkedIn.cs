@@ -248,6 +248,16 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 			return status;
 		}
 
+		/// <summary>
+		/// Shares the model to the feed; true when LinkedIn accepted it.
+		/// </summary>
+		/// <param name="model"></param>
+		/// <returns></returns>
+		public bool Share(LinkedInShareModel model)
+		{
+			return this.PostJson<string>(ShareUrl, model, null) != null;
+		}
+
 		public const string PeopleUrl = "https://api.linkedin.com/v1/people/~";
 
 		/// <summary>
