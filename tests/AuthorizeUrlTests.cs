@@ -75,6 +75,7 @@ namespace OAuthClientTests
             Assert.Equal("r_basicprofile r_emailaddress", both["scope"]);
             Assert.Equal("s&t", both["state"]);
             Assert.Equal(SignIn.Redirect, both["redirect_uri"]);
+            Assert.Equal("r_emailaddress r_basicprofile", Query(linkedIn.AuthorizeUrl(OAuthScope.Email | OAuthScope.SignIn))["scope"]);
             linkedIn.CurrentScope = new List<LinkedInScope> { LinkedInScope.Share, LinkedInScope.CompanyAdmin };
             Assert.Equal("w_share rw_company_admin", Query(linkedIn.AuthorizeUrl("s"))["scope"]);
         }

@@ -89,6 +89,9 @@ namespace OAuthClientTests
             var account = (FacebookAccountModel)facebook.GetAccountInfo();
             Assert.Equal("Ada Lovelace", account.name);
             Assert.Null(account.email);
+            // Email combined with SignIn in one value asks for and reads the e-mail address.
+            facebook = SignIn.As(new FacebookApi(), OAuthScope.Email | OAuthScope.SignIn);
+            Assert.Equal("ada@example.org", ((FacebookAccountModel)facebook.GetAccountInfo()).email);
 
             // Without a token, Google's and LinkedIn's GetAvatar throw.
             Assert.Equal("No account info", Assert.Throws<Exception>(() => SignIn.App(new GoogleApi()).GetAvatar()).Message);

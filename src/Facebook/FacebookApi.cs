@@ -40,14 +40,11 @@ namespace QuaraNo.Cms.OAuth.Client.Facebook
             // Scope must be set before this call. A null list throws here.
             foreach (var s in this.Scope)
             {
-                switch (s)
+                // Uses HasFlag, so a combined flag value asks for email too. SignIn adds no
+                // permission name, so a SignIn-only request leaves out the scope parameter.
+                if (s.HasFlag(OAuthScope.Email))
                 {
-                    case OAuthScope.Email:
-                        scope.Add("email");
-                        break;
-                    // SignIn adds no permission name, so a SignIn-only request leaves out the
-                    // scope parameter.
-                    case OAuthScope.SignIn: break;
+                    scope.Add("email");
                 }
             }
             return this.AuthorizeUrl(state, scope);
@@ -116,7 +113,7 @@ namespace QuaraNo.Cms.OAuth.Client.Facebook
             List<string> fields = new List<string>() { "id", "name", "picture" };
             // The e-mail field is asked for only when the Email scope was requested. Otherwise it
             // would not be granted.
-            if (!this.Scope.IsEmpty() && this.Scope.Contains(OAuthScope.Email))
+            if (!this.Scope.IsEmpty() && this.Scope.Exists(s => s.HasFlag(OAuthScope.Email)))
             {
                 fields.Add("email");
             }

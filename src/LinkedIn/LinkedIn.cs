@@ -36,15 +36,14 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 				// empty scope parameter.
 				foreach (OAuthScope scope in value)
 				{
-					switch (scope)
+					// Uses HasFlag, so a combined flag value adds both Email and SignIn.
+					if (scope.HasFlag(OAuthScope.Email))
 					{
-						case OAuthScope.Email:
-							linkedInScopes.Add(LinkedInScope.Email);
-							break;
-
-						case OAuthScope.SignIn:
-							linkedInScopes.Add(LinkedInScope.SignIn);
-							break;
+						linkedInScopes.Add(LinkedInScope.Email);
+					}
+					if (scope.HasFlag(OAuthScope.SignIn))
+					{
+						linkedInScopes.Add(LinkedInScope.SignIn);
 					}
 				}
 
