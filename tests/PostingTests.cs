@@ -50,7 +50,7 @@ namespace OAuthClientTests
         {
             var standIn = SignIn.StandIn();
             var google = SignIn.As(new GoogleApi(), OAuthScope.SignIn);
-            var answer = google.WriteActivity(null, new PublicBlaModel { message = "Notes on the engine" });
+            var answer = google.WriteActivity(null, new GoogleActivityMessageModel { message = "Notes on the engine" });
             Assert.Equal((string)standIn.Activities[0]["id"], answer.id);
             Assert.Equal("Notes on the engine", (string)standIn.Activities[0]["object"]["originalContent"]);
             Assert.True((bool)standIn.Activities[0]["access"]["domainRestricted"]);

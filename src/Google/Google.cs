@@ -266,7 +266,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
             string text = this.Call(method, url, parameters, model);
             return JsonConvert.DeserializeObject<T>(text);
         }
-        public virtual GooglePostActivityReponseModel WriteActivity(string Id, PublicBlaModel model)
+        public virtual GooglePostActivityReponseModel WriteActivity(string Id, GoogleActivityMessageModel model)
 		{
 			// Always empty here, so the key parameter is never added.
 			var gtmPreviewString = string.Empty;
@@ -374,7 +374,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 }
 namespace QuaraNo.Cms.OAuth.Client.Google
 {
-	public class PublicBlaModel
+	public class GoogleActivityMessageModel
 	{
 		/// <summary>
 		/// The activity's text
