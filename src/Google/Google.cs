@@ -99,39 +99,39 @@ namespace QuaraNo.Cms.OAuth.Client.Google
             // Online unless AccessTypeOffline appears; that entry changes access_type and adds no
             // scope string.
             GoogleApiAccessType googleApiAccessType = GoogleApiAccessType.Online;
-            List<string> strs = new List<string>();
+            List<string> scopeStrings = new List<string>();
             foreach (GoogleApiScope googleApiScope in scope)
             {
                 switch (googleApiScope)
                 {
                     case GoogleApiScope.Email:
                         {
-                            strs.Add("email");
+                            scopeStrings.Add("email");
                             break;
                         }
                     case GoogleApiScope.Profile:
                         {
-                            strs.Add("profile");
+                            scopeStrings.Add("profile");
                             break;
                         }
                     case GoogleApiScope.PlusMe:
                         {
-                            strs.Add("https://www.googleapis.com/auth/plus.me");
+                            scopeStrings.Add("https://www.googleapis.com/auth/plus.me");
                             break;
                         }
                     case GoogleApiScope.PlusStreamRead:
                         {
-                            strs.Add("https://www.googleapis.com/auth/plus.stream.read");
+                            scopeStrings.Add("https://www.googleapis.com/auth/plus.stream.read");
                             break;
                         }
                     case GoogleApiScope.PlusStreamWrite:
                         {
-                            strs.Add("https://www.googleapis.com/auth/plus.stream.write");
+                            scopeStrings.Add("https://www.googleapis.com/auth/plus.stream.write");
                             break;
                         }
                     case GoogleApiScope.PlusLogin:
                         {
-                            strs.Add("https://www.googleapis.com/auth/plus.login");
+                            scopeStrings.Add("https://www.googleapis.com/auth/plus.login");
                             break;
                         }
                     case GoogleApiScope.AccessTypeOffline:
@@ -141,41 +141,41 @@ namespace QuaraNo.Cms.OAuth.Client.Google
                         }
                     case GoogleApiScope.Calendar:
                         {
-                            strs.Add("https://www.googleapis.com/auth/calendar");
+                            scopeStrings.Add("https://www.googleapis.com/auth/calendar");
                             break;
                         }
                     case GoogleApiScope.PlusCirclesRead:
                         {
-                            strs.Add("https://www.googleapis.com/auth/plus.circles.read");
+                            scopeStrings.Add("https://www.googleapis.com/auth/plus.circles.read");
                             break;
                         }
                     case GoogleApiScope.PlusCirclesWrite:
                         {
-                            strs.Add("https://www.googleapis.com/auth/plus.circles.write");
+                            scopeStrings.Add("https://www.googleapis.com/auth/plus.circles.write");
                             break;
                         }
                 }
             }
             // Keeps the scope strings actually requested so callers can read them back after
             // building the URL.
-            ScopeList = strs;
-            Dictionary<string, string> strs1 = new Dictionary<string, string>
+            ScopeList = scopeStrings;
+            Dictionary<string, string> query = new Dictionary<string, string>
             {
                 { "client_id", base.AppID },
                 { "redirect_uri", base.AuthorizationRedirectUrl },
-                { "scope", strs.Combine(" ") },
+                { "scope", scopeStrings.Combine(" ") },
                 { "response_type", "code" }
             };
             // State and access_type are left out when not needed, rather than sent empty.
             if (!string.IsNullOrEmpty(state))
             {
-                strs1.Add("state", state);
+                query.Add("state", state);
             }
             if (googleApiAccessType == GoogleApiAccessType.Offline)
             {
-                strs1.Add("access_type", "offline");
+                query.Add("access_type", "offline");
             }
-            return string.Format("{0}?{1}", this.GoogleOauthEndpoint, strs1.AsUriQuery());
+            return string.Format("{0}?{1}", this.GoogleOauthEndpoint, query.AsUriQuery());
         }
 		public virtual bool IsAuthorizationResponse(IEnumerable<KeyValuePair<string, StringValues>> request)
 		{
@@ -235,11 +235,11 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 		public virtual string FetchResult(string url)
 		{
 			// The token is added to the query already on the url.
-			var nameValueCollection = new Dictionary<string, string>().AddOrReplace("access_token", this.AccessToken);
+			var query = new Dictionary<string, string>().AddOrReplace("access_token", this.AccessToken);
 			UriBuilder uriBuilder = new UriBuilder(url);
-			if (!nameValueCollection.IsEmpty())
+			if (!query.IsEmpty())
 			{
-				uriBuilder = new UriBuilder(uriBuilder.Uri.AppendQueryParameters(nameValueCollection));
+				uriBuilder = new UriBuilder(uriBuilder.Uri.AppendQueryParameters(query));
 			}
 			return base.Get(uriBuilder.ToString());
 		}
@@ -269,7 +269,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
         public virtual GooglePostActivityReponseModel WriteActivity(string Id, GoogleActivityMessageModel model)
 		{
 			// Always empty here, so the key parameter is never added.
-			var gtmPreviewString = string.Empty;
+			var apiKey = string.Empty;
 			// The text is the model's message; the post is always restricted to the domain.
 			GoogleWriteActivityModel googleWriteActivityModel = new GoogleWriteActivityModel()
 			{
@@ -291,14 +291,14 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 				}
 			};
             
-			Dictionary<string, string> nameValueCollection = new Dictionary<string, string>() { { "access_token", this.AccessToken } };
-            if (!string.IsNullOrEmpty(gtmPreviewString))
+			Dictionary<string, string> query = new Dictionary<string, string>() { { "access_token", this.AccessToken } };
+            if (!string.IsNullOrEmpty(apiKey))
             {
-                nameValueCollection.Add("key", gtmPreviewString);
+                query.Add("key", apiKey);
             }
 			// A null Id posts as the signed-in user through "me".
-			var uri = string.Format(this.GoogleWriteActivityUrl, Id ?? "me") + "?" + nameValueCollection.AsUriQuery();
-			GooglePostActivityReponseModel googlePostActivityReponseModel = base.PostJson<GooglePostActivityReponseModel>(uri, googleWriteActivityModel, null);
+			var url = string.Format(this.GoogleWriteActivityUrl, Id ?? "me") + "?" + query.AsUriQuery();
+			GooglePostActivityReponseModel googlePostActivityReponseModel = base.PostJson<GooglePostActivityReponseModel>(url, googleWriteActivityModel, null);
 			return googlePostActivityReponseModel;
 		}
 	}
