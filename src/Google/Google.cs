@@ -221,12 +221,11 @@ namespace QuaraNo.Cms.OAuth.Client.Google
             
 			// Passes the token as a query parameter; when it has expired, AccessToken is null and
 			// the request goes without one.
-			GoogleAccountModel googleAccount = new Uri("https://www.googleapis.com/oauth2/v1/userinfo").AppendQueryParameters(parameters).Get<GoogleAccountModel>();
-			return googleAccount;
+			return new Uri("https://www.googleapis.com/oauth2/v1/userinfo").AppendQueryParameters(parameters).Get<GoogleAccountModel>();
 		}
 		public override FileInfo GetAvatar()
 		{
-            if ((this.GetAccountInfo() as GoogleAccountModel) is GoogleAccountModel account)
+            if (this.GetAccountInfo() is GoogleAccountModel account)
 			{
 				return this.DownloadFile(account.picture);
 			}
@@ -251,7 +250,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 			}
 			// This mutates the caller's dictionary by adding or overwriting access_token.
 			parameters.AddOrReplace("access_token", this.AccessToken);
-			Uri uri = (new Uri(url)).AppendQueryParameters(parameters);
+			Uri uri = new Uri(url).AppendQueryParameters(parameters);
 			// Any method other than POST, including unparsable ones, is sent as GET and the model
 			// is ignored.
 			if (ConvertValue.To<HttpMethod>(method) != HttpMethod.Post)
@@ -263,8 +262,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 		}
         public virtual T Call<T>(string method, string url, Dictionary<string, string> parameters, object model)
         {
-            string text = this.Call(method, url, parameters, model);
-            return JsonConvert.DeserializeObject<T>(text);
+            return JsonConvert.DeserializeObject<T>(this.Call(method, url, parameters, model));
         }
         public virtual GooglePostActivityReponseModel WriteActivity(string Id, GoogleActivityMessageModel model)
 		{
@@ -280,7 +278,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
 				access = new GooglePlusActivityAccessModel()
 				{
 					kind = "plus#acl",
-					domainRestricted = new bool?(true),
+					domainRestricted = true,
 					items = new List<GooglePlusActivityAccessItemModel>()
 					{
 						new GooglePlusActivityAccessItemModel()
@@ -298,8 +296,7 @@ namespace QuaraNo.Cms.OAuth.Client.Google
             }
 			// A null Id posts as the signed-in user through "me".
 			var url = string.Format(this.GoogleWriteActivityUrl, Id ?? "me") + "?" + query.AsUriQuery();
-			GooglePostActivityReponseModel googlePostActivityReponseModel = base.PostJson<GooglePostActivityReponseModel>(url, googleWriteActivityModel, null);
-			return googlePostActivityReponseModel;
+			return base.PostJson<GooglePostActivityReponseModel>(url, googleWriteActivityModel, null);
 		}
 	}
 }

@@ -164,7 +164,7 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 		public bool IsAuthorizationResponse(IEnumerable<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>> request)
 		{
 			// A present but empty code counts as no authorization response.
-			return string.IsNullOrEmpty(GetValue(request, "code")) ? false : true;
+			return !string.IsNullOrEmpty(GetValue(request, "code"));
 		}
 
 		/// <summary>
@@ -206,8 +206,7 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 		/// <returns></returns>
 		public OAuthClientAccount GetAccountInfo()
 		{
-			LinkedInPeopleModel people = this.Get<LinkedInPeopleModel>(PeopleUrlExtended);
-			return people;
+			return this.Get<LinkedInPeopleModel>(PeopleUrlExtended);
 		}
 
 		/// <summary>
@@ -218,7 +217,7 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 		{
 			// Throws when the profile call yields nothing, so callers must expect an exception
 			// rather than a null file.
-			if ((this.GetAccountInfo() as LinkedInPeopleModel) is LinkedInPeopleModel account)
+			if (this.GetAccountInfo() is LinkedInPeopleModel account)
 			{
 				return this.DownloadFile(account.pictureUrl);
 			}
@@ -231,8 +230,7 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 		/// <returns></returns>
 		public LinkedInCompaniesModel CompanyPages()
 		{
-			LinkedInCompaniesModel pages = this.Get<LinkedInCompaniesModel>(PeopleCompanyPages);
-			return pages;
+			return this.Get<LinkedInCompaniesModel>(PeopleCompanyPages);
 		}
 
 		/// <summary>
@@ -243,8 +241,7 @@ namespace QuaraNo.Cms.OAuth.Client.LinkedIn
 		public bool CompanyPageShareEnabled(uint companyPageId)
 		{
 			// A missing or unparsable answer counts as false.
-			bool status = this.Get<bool?>(string.Format(CompanyPageShareEnabledUrl, companyPageId)).GetValueOrDefault();
-			return status;
+			return this.Get<bool?>(string.Format(CompanyPageShareEnabledUrl, companyPageId)).GetValueOrDefault();
 		}
 
 		/// <summary>
